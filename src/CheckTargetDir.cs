@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using FileAttributes = System.IO.FileAttributes;
 
 namespace Obmevel.Setup.Actions
 {
