@@ -23,15 +23,15 @@ namespace Obmevel.Setup.Actions
             var dir = new DirectoryInfo(nextDir);
             foreach (var subDir in dir.GetDirectories())
             {
-                // The ACL is set before the reparse check, so a linked folder still gets it but is
-                // not descended into.
-                subDir.SetAccessControl(CreateSecurity());
+                // The reparse check comes before the ACL, so a linked folder's target outside the
+                // install folder is neither changed nor descended into.
                 var dirInfo = new DirectoryInfo(subDir.FullName);
                 if ((dirInfo.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
                 {
                     session.Log(dirInfo.FullName + " is a reparse point!");
                     return dirInfo.FullName + " is a reparse point!";
                 }
+                subDir.SetAccessControl(CreateSecurity());
 
                 session.Log("TM: updated folder: " + dirInfo.FullName);
                 var result = SetFoldersSecurity(session, dirInfo.FullName);
@@ -125,9 +125,12 @@ namespace Obmevel.Setup.Actions
             {
                 return ex.Message;
             }
+            catch (IOException ex)
+            {
+                return ex.Message;
+            }
 
             var dirInfo = new DirectoryInfo(productDir);
-            dirInfo.SetAccessControl(CreateSecurity());
             // A fresh DirectoryInfo is taken so the attribute check below reads current
             // attributes.
             dirInfo = new DirectoryInfo(productDir);
@@ -143,6 +146,7 @@ namespace Obmevel.Setup.Actions
                 session.Log("TM: " + productDir + " is not a folder!");
                 return "TM: " + productDir + " is not a folder!";
             }
+            dirInfo.SetAccessControl(CreateSecurity());
 
             // Security is applied to the whole tree first. Clearing only runs if no reparse point
             // was found anywhere below.
