@@ -49,6 +49,7 @@ namespace Obmevel.Setup.Actions
                     // Getting the list of drivers only at the first iteration
                     if (i== 0 && regex.IsMatch(sc.ServiceName))
                         driversList.Add(sc.ServiceName);
+                    sc.Dispose();
                 }
             }
 

@@ -12,7 +12,7 @@ namespace System.ServiceProcess
         Stopped = 1, StartPending, StopPending, Running, ContinuePending, PausePending, Paused
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private const string Variable = "DEVICE_DRIVERS";
 
@@ -37,6 +37,13 @@ namespace System.ServiceProcess
             drivers[ServiceName] = ServiceControllerStatus.Stopped;
             Environment.SetEnvironmentVariable(Variable,
                 string.Join(";", drivers.Select(d => d.Key + "=" + d.Value)));
+        }
+
+        /// <summary>
+        /// The stand-in holds no service handle, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         private static Dictionary<string, ServiceControllerStatus> ReadDrivers()
