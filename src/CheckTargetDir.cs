@@ -130,10 +130,9 @@ namespace Obmevel.Setup.Actions
                 return ex.Message;
             }
 
-            var dirInfo = new DirectoryInfo(productDir);
             // A fresh DirectoryInfo is taken so the attribute check below reads current
             // attributes.
-            dirInfo = new DirectoryInfo(productDir);
+            var dirInfo = new DirectoryInfo(productDir);
             // A junction or symlink here would make the later recursive delete act on another
             // location, so it stops before any clearing.
             if ((dirInfo.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
